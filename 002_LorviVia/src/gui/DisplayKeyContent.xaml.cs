@@ -3,14 +3,14 @@ using LorviVia.aspects;
 using LorviVia.utils;
 using LorviVia.resources;
 using LorviVia.wibuKeyUtils;
-using RennevoDataObjects.Responses;
+using OpmDataObjects.Responses;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using RennevoDataObjects.SharedObjects;
+using OpmDataObjects.SharedObjects;
 using System.Windows.Input;
 using System.Diagnostics;
 
@@ -75,9 +75,8 @@ namespace LorviVia.gui
             Mouse.OverrideCursor = Cursors.Wait;
             var localReport = new LocalReport();
 
-            // The report definition is resolved against the process working directory, not the
-            // executable's folder, so starting the app from elsewhere fails to find the .rdlc.
-            localReport.ReportPath = Environment.CurrentDirectory + "\\reports\\KeyReport.rdlc";
+            // The report definition lies in the program's folder, wherever the program is started.
+            localReport.ReportPath = Path.Combine(AppContext.BaseDirectory, "reports", "KeyReport.rdlc");
             List<ReportParameter> pl = new List<ReportParameter>();
             GetKeyDataResponse.KeyDataObject keyData = keyInfoPanel.GetKeyData();
             // With no key data loaded, no parameters are added, and rendering relies on the

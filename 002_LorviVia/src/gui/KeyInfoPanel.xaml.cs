@@ -106,14 +106,13 @@ namespace LorviVia.gui
             }
             else
             {
-                // The options field is not cleared here, so GetOptions can still return options of
-                // an earlier key.
                 keyData = null;
             }
         }
 
         public void ResetKeyDataFromPanel()
         {
+            options = null;
             TxtSerialKey.Text = "";
             TxtMcFamily.Text = "";
             TxtKeyType.Text = "";

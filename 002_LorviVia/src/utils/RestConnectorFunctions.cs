@@ -333,7 +333,7 @@ public static class RestConnectorFunctions
     #region Wibu
 
     [LoggingAspect]
-    public static RequestConnectorFunctionResponse<GetOptionsByKeyResponse> GetOptionsByKey(WibuKeyConnected wibuKey, bool? visible, int? entry)
+    public static RequestConnectorFunctionResponse<GetOptionsByKeyResponse> GetOptionsByKey(WibuKeyConnected wibuKey, bool? visible, int? entry = null)
     {
         var request = new GetOptionsByKeyRequest()
         {
