@@ -159,9 +159,10 @@ namespace WIBUKEYLib
         /// <summary>Simulation: the one box is the one the original context describes.</summary>
         public void Create()
         {
+            key.Boxes = new List<Box>();
             try
             {
-                key.Boxes = new List<Box> { Box.FromContext(OriginalContextData) };
+                key.Boxes.Add(Box.FromContext(OriginalContextData));
             }
             catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException)
             {

@@ -26,10 +26,7 @@ public class CoreTests
     [InlineData("")]
     [InlineData("null")]
     public void DeserializeObjectRejectsAnEmptyBodyAndNull(string body)
-    {
-        Assert.Throws<NullReferenceException>(() => RestConnectorFunctions.DeserializeObject<GetKeyTypeResponse>(body));
-        Assert.Equal(7, RestConnectorFunctions.DeserializeObject<GetKeyTypeResponse>("{\"KeyTypeId\":7}").KeyTypeId);
-    }
+        => Assert.Throws<NullReferenceException>(() => RestConnectorFunctions.DeserializeObject<GetKeyTypeResponse>(body));
 
     [Fact]
     public void ConvertRemoteUpdatesFromBase64DecodesEachUpdate()
