@@ -53,6 +53,11 @@ namespace OpmServer
         private static IResult Done() => Results.Text("");
         private static IResult Fail(string error) => Results.Text(error);
 
+        private static int NextId(IEnumerable<int> ids) => ids.DefaultIfEmpty().Max() + 1;
+
+        /// <summary>Option Nr n is bit (n-1)%24 of this slot.</summary>
+        private static int OptionSlot(int nr) => 2 + (nr - 1) / 24;
+
         private static int? CallerId(HttpContext context)
             => int.TryParse(context.Request.Headers[OpmHeaderNames.UserId], out var id) ? id : null;
 
@@ -94,7 +99,7 @@ namespace OpmServer
                 if (newUser.FldUgrId != null && db.Group(newUser.FldUgrId.Value) == null) return Results.NotFound();
                 var user = new UserRecord
                 {
-                    Id = db.Users.Select(u => u.Id).DefaultIfEmpty().Max() + 1,
+                    Id = NextId(db.Users.Select(u => u.Id)),
                     Name = newUser.FldUsrName,
                     Password = newUser.Password,
                     GroupId = newUser.FldUgrId,
@@ -135,7 +140,7 @@ namespace OpmServer
             app.MapPost("User/CreateUserGroup", (CreateUserGroupRequest r) =>
             {
                 if (string.IsNullOrWhiteSpace(r.NewUserGroupName) || db.Groups.Exists(g => g.Name == r.NewUserGroupName)) return Results.Conflict();
-                var group = new UserGroupRecord { Id = db.Groups.Select(g => g.Id).DefaultIfEmpty().Max() + 1, Name = r.NewUserGroupName };
+                var group = new UserGroupRecord { Id = NextId(db.Groups.Select(g => g.Id)), Name = r.NewUserGroupName };
                 db.Groups.Add(group);
                 return Results.Ok(new { group.Id });
             });
@@ -250,7 +255,7 @@ namespace OpmServer
                 var update1 = $"{r.WibuKey} 1={FirmCode}:{key?.HeaderCode ?? CustomerHeader:X6}"
                     + string.Concat(Enumerable.Range(2, 9).Select(slot => $" {slot}=-"));
                 var codes = new int[11];
-                foreach (var nr in nrs) codes[2 + (nr - 1) / 24] |= 1 << ((nr - 1) % 24);
+                foreach (var nr in nrs) codes[OptionSlot(nr)] |= 1 << ((nr - 1) % 24);
                 string Slots(int from, int to) => string.Concat(Enumerable.Range(from, to - from + 1)
                     .Select(slot => $" {slot}=" + (codes[slot] == 0 ? "-" : $"{FirmCode}:{codes[slot]:X6}")));
                 string Base64(string update) => Convert.ToBase64String(Encoding.UTF8.GetBytes(update));
@@ -288,7 +293,7 @@ namespace OpmServer
             app.MapPost("WibuBox/GetOptionsByKey", (GetOptionsByKeyRequest r) => Results.Ok(new GetOptionsByKeyResponse
             {
                 Options = db.OptionsOf(db.Key(r.WibuBoxId)?.Options ?? new())
-                    .Where(o => (r.Visible != true || o.Visible) && (r.Entry == null || 2 + (o.Nr - 1) / 24 == r.Entry))
+                    .Where(o => (r.Visible != true || o.Visible) && (r.Entry == null || OptionSlot(o.Nr) == r.Entry))
                     .Select(o => new Option { Id = o.Id, Nr = o.Nr, Name = o.Name }).ToList()
             }));
             app.MapPost("WibuBox/AddOptionSetToKey", (AddOptionSetToKeyRequest r) =>
@@ -437,7 +442,7 @@ namespace OpmServer
             {
                 if (db.Family(r.McFamily) == null) return Results.NotFound();
                 if (string.IsNullOrWhiteSpace(r.Name)) return Results.BadRequest();
-                var mcType = new McTypeRecord { Id = db.McTypes.Select(t => t.Id).DefaultIfEmpty().Max() + 1, Name = r.Name, McFamilyId = r.McFamily };
+                var mcType = new McTypeRecord { Id = NextId(db.McTypes.Select(t => t.Id)), Name = r.Name, McFamilyId = r.McFamily };
                 db.McTypes.Add(mcType);
                 return Results.Ok(new { mcType.Id });
             });
