@@ -55,29 +55,39 @@ namespace OpmDataObjects.Responses
     public class CalculateKeyUpdateResponse { public WibuKeyReburnObject WibuKeyReburnObject { get; set; } }
     public class MoveOptionsResponse { public bool Success { get; set; } }
 
-    public class ReadLogResponse { }
-    public class GetLogCategoriesResult { }
-    public class LoginResponse { }
-    public class CreateUserResponse { }
-    public class GetUsersNonCustomerNonSystemResponse { }
-    public class GetUserGroupsResponse { }
-    public class CreateUserGroupResponse { }
+    public class ReadLogResponse { public List<LogEntry> Logs { get; set; } }
+    public class GetLogCategoriesResult { public List<LogCategory> LogCategories { get; set; } }
+    public class LoginResponse
+    {
+        public int UserId { get; set; }
+        public string UserName { get; set; }
+    }
+
+    public class CreateUserResponse { public int UserId { get; set; } }
+    public class GetUsersNonCustomerNonSystemResponse { public List<User> Users { get; set; } }
+    public class GetUserGroupsResponse { public List<UserGroup> UserGroups { get; set; } }
+    public class CreateUserGroupResponse { public int Id { get; set; } }
     public class DeleteUserGroupResponse { }
     public class AddFormToUserGroupResponse { }
     public class RemoveFormsFromUserGroupResponse { }
-    public class GetKeyContextResponse { }
-    public class GetOptionSetsExtendedResponse { }
-    public class GetMcFamiliesResponse { }
-    public class GetMachineTypesByMcFamilyResponse { }
-    public class GetKeyTypesByMcFamilyResponse { }
-    public class GetOptionsByMcFamilyResponse { }
+    public class GetKeyContextResponse
+    {
+        /// <summary>The context text the key last reported; null for a key the server has not seen.</summary>
+        public string RemoteContext { get; set; }
+    }
+
+    public class GetOptionSetsExtendedResponse { public List<OptionSet> OptionSets { get; set; } }
+    public class GetMcFamiliesResponse { public List<McFamily> McFamilies { get; set; } }
+    public class GetMachineTypesByMcFamilyResponse { public List<McType> McTypes { get; set; } }
+    public class GetKeyTypesByMcFamilyResponse { public List<KeyType> KeyTypes { get; set; } }
+    public class GetOptionsByMcFamilyResponse { public List<Option> Options { get; set; } }
     public class AddOptionsToOptionSetResponse { }
     public class RemoveOptionsFromOptionSetResponse { }
     public class ChangeMcTypeResponse { }
     public class AddOptionsToOptionsSetByKeyTypeResponse { }
-    public class GetOptionSetListResponse { }
+    public class GetOptionSetListResponse { public List<OptionSet> OptionSets { get; set; } }
     public class UpdateOptionResponse { }
-    public class AddMcTypeResponse { }
+    public class AddMcTypeResponse { public int Id { get; set; } }
     public class UpdateMcTypeResponse { }
     public class DeleteMcTypeResponse { }
 }

@@ -9,6 +9,8 @@ namespace OpmDataObjects.SharedObjects
         public int Id { get; set; }
         public int Nr { get; set; }
         public string Name { get; set; }
+        public bool Visible { get; set; }
+        public bool Default { get; set; }
     }
 
     public class OptionBasic
@@ -20,7 +22,15 @@ namespace OpmDataObjects.SharedObjects
 
     public class McFamily
     {
+        public int FldMcfId { get; set; }
         public string FldMcfName { get; set; }
+    }
+
+    public class McType
+    {
+        public int Id { get; set; }
+        public string Name { get; set; }
+        public int McFamilyId { get; set; }
     }
 
     public class KeyType
@@ -99,6 +109,35 @@ namespace OpmDataObjects.SharedObjects
         public string Password { get; set; }
         public int? FldUgrId { get; set; }
         public bool FldUsrIsCustomer { get; set; }
+    }
+
+    public class User
+    {
+        public int Id { get; set; }
+        public string Name { get; set; }
+        public int? GroupId { get; set; }
+    }
+
+    public class UserGroup
+    {
+        public int Id { get; set; }
+        public string Name { get; set; }
+        /// <summary>Ids of the forms (menu items) the group may open.</summary>
+        public List<int> Forms { get; set; } = new List<int>();
+    }
+
+    public class LogCategory
+    {
+        public int Id { get; set; }
+        public string Name { get; set; }
+    }
+
+    public class LogEntry
+    {
+        public DateTime Time { get; set; }
+        public int Category { get; set; }
+        public int? UserId { get; set; }
+        public string Text { get; set; }
     }
 
     public class GetOptionSetListFilter

@@ -67,12 +67,12 @@ namespace OpmServer
             {
                 var logs = db.Logs.Where(l => (r.LogCategory == null || l.Category == r.LogCategory)
                     && (string.IsNullOrEmpty(r.UserName) || db.User(l.UserId)?.Name == r.UserName));
-                return Results.Ok(new { Logs = r.Asc ? logs.OrderBy(l => l.Time) : logs.OrderByDescending(l => l.Time) });
+                return Results.Ok(new ReadLogResponse { Logs = (r.Asc ? logs.OrderBy(l => l.Time) : logs.OrderByDescending(l => l.Time)).ToList() });
             });
             app.MapPost("Log/WriteLog", (WriteLogRequest r, HttpContext context) =>
             {
                 if (!db.LogCategories.Exists(c => c.Id == r.LogCategory)) return Fail($"Log category {r.LogCategory} is unknown.");
-                db.Logs.Add(new LogRecord { Time = DateTime.Now, Category = r.LogCategory, UserId = CallerId(context), Text = r.LogText });
+                db.Logs.Add(new LogEntry { Time = DateTime.Now, Category = r.LogCategory, UserId = CallerId(context), Text = r.LogText });
                 return Done();
             });
             app.MapGet("Log/ExportLog", () => Results.Text(string.Concat(db.Logs.Select(l =>
@@ -82,7 +82,7 @@ namespace OpmServer
                 db.Logs.Clear();
                 return Done();
             });
-            app.MapGet("Log/GetLogCategories", () => Results.Ok(new { db.LogCategories }));
+            app.MapGet("Log/GetLogCategories", () => Results.Ok(new GetLogCategoriesResult { LogCategories = db.LogCategories }));
         }
 
         private static void MapUser(WebApplication app, Store db)
@@ -90,7 +90,7 @@ namespace OpmServer
             app.MapPost("User/Login", (LoginRequest r) =>
             {
                 var user = db.Users.Find(u => u.Name == r.Username && u.Password == r.Password);
-                return user == null ? Results.Unauthorized() : Results.Ok(new { UserId = user.Id, UserName = user.Name });
+                return user == null ? Results.Unauthorized() : Results.Ok(new LoginResponse { UserId = user.Id, UserName = user.Name });
             });
             app.MapPost("User/CreateUser", (CreateUserRequest r) =>
             {
@@ -106,11 +106,11 @@ namespace OpmServer
                     IsCustomer = newUser.FldUsrIsCustomer
                 };
                 db.Users.Add(user);
-                return Results.Ok(new { UserId = user.Id });
+                return Results.Ok(new CreateUserResponse { UserId = user.Id });
             });
-            app.MapPost("User/GetUsersNonCustomerNonSystem", () => Results.Ok(new
+            app.MapPost("User/GetUsersNonCustomerNonSystem", () => Results.Ok(new GetUsersNonCustomerNonSystemResponse
             {
-                Users = db.Users.Where(u => !u.IsCustomer && !u.IsSystem).Select(u => new { u.Id, u.Name, u.GroupId })
+                Users = db.Users.Where(u => !u.IsCustomer && !u.IsSystem).Select(u => new User { Id = u.Id, Name = u.Name, GroupId = u.GroupId }).ToList()
             }));
             app.MapPost("User/UpdateUser", (UpdateUserRequest r) =>
             {
@@ -136,13 +136,13 @@ namespace OpmServer
                 user.Password = r.NewPassword;
                 return Done();
             });
-            app.MapPost("User/GetUserGroups", () => Results.Ok(new { UserGroups = db.Groups }));
+            app.MapPost("User/GetUserGroups", () => Results.Ok(new GetUserGroupsResponse { UserGroups = db.Groups }));
             app.MapPost("User/CreateUserGroup", (CreateUserGroupRequest r) =>
             {
                 if (string.IsNullOrWhiteSpace(r.NewUserGroupName) || db.Groups.Exists(g => g.Name == r.NewUserGroupName)) return Results.Conflict();
-                var group = new UserGroupRecord { Id = NextId(db.Groups.Select(g => g.Id)), Name = r.NewUserGroupName };
+                var group = new UserGroup { Id = NextId(db.Groups.Select(g => g.Id)), Name = r.NewUserGroupName };
                 db.Groups.Add(group);
-                return Results.Ok(new { group.Id });
+                return Results.Ok(new CreateUserGroupResponse { Id = group.Id });
             });
             app.MapPost("User/DeleteUserGroup", (DeleteUserGroupRequest r) =>
             {
@@ -228,6 +228,7 @@ namespace OpmServer
             app.MapPost("WibuBox/CompareKey", (CompareKeyRequest r) =>
             {
                 var key = db.KeyOrNew(r.WibuKey);
+                key.RemoteContext = r.RemoteContext;
                 try { key.HeaderCode = ParseContext(r.RemoteContext).Codes[0]; }
                 catch (Exception e) when (Unreadable(e)) { }
                 var inDb = OptionNrs(db, key);
@@ -290,11 +291,12 @@ namespace OpmServer
                 });
             });
             app.MapPost("WibuBox/GetKeyType", (GetKeyTypeRequest r) => Results.Ok(new GetKeyTypeResponse { KeyTypeId = db.Key(r.WibuKey)?.KeyTypeId }));
+            app.MapPost("WibuBox/GetKeyContext", (GetKeyContextRequest r) => Results.Ok(new GetKeyContextResponse { RemoteContext = db.Key(r.WibuKey)?.RemoteContext }));
             app.MapPost("WibuBox/GetOptionsByKey", (GetOptionsByKeyRequest r) => Results.Ok(new GetOptionsByKeyResponse
             {
                 Options = db.OptionsOf(db.Key(r.WibuBoxId)?.Options ?? new())
                     .Where(o => (r.Visible != true || o.Visible) && (r.Entry == null || OptionSlot(o.Nr) == r.Entry))
-                    .Select(o => new Option { Id = o.Id, Nr = o.Nr, Name = o.Name }).ToList()
+                    .Select(Store.ToOption).ToList()
             }));
             app.MapPost("WibuBox/AddOptionSetToKey", (AddOptionSetToKeyRequest r) =>
             {
@@ -343,16 +345,16 @@ namespace OpmServer
                 var set = db.OptionSet(r.OptionSetId);
                 return Results.Ok(new GetOptionSetResponse { OptionSet = set == null ? null : db.ToOptionSet(set) });
             });
-            app.MapPost("OptionSet/GetOptionSetExtended", (GetOptionSetsExtendedRequest r) => Results.Ok(new
+            app.MapPost("OptionSet/GetOptionSetExtended", (GetOptionSetsExtendedRequest r) => Results.Ok(new GetOptionSetsExtendedResponse
             {
                 OptionSets = db.OptionSets.Where(s => (string.IsNullOrEmpty(r.OpSetId) || s.Id == r.OpSetId)
                     && (string.IsNullOrEmpty(r.Order) || s.Order == r.Order) && (string.IsNullOrEmpty(r.Pos) || s.Pos == r.Pos))
-                    .Select(db.ToOptionSet)
+                    .Select(db.ToOptionSet).ToList()
             }));
             app.MapPost("OptionSet/GetOptionSetList", (GetOptionSetListRequest r) =>
             {
                 var sets = db.OptionSets.Where(s => s.McFamilyId == r.McFamilyId);
-                return Results.Ok(new { OptionSets = (r.SelectTop > 0 ? sets.Take(r.SelectTop) : sets).Select(db.ToOptionSet) });
+                return Results.Ok(new GetOptionSetListResponse { OptionSets = (r.SelectTop > 0 ? sets.Take(r.SelectTop) : sets).Select(db.ToOptionSet).ToList() });
             });
             app.MapPost("OptionSet/DeleteOptionSet", (DeleteOptionSetRequest r) =>
             {
@@ -419,16 +421,22 @@ namespace OpmServer
 
         private static void MapFamilies(WebApplication app, Store db)
         {
-            app.MapGet("McFamily/GetMcFamilies", () => Results.Ok(new { db.McFamilies }));
+            app.MapGet("McFamily/GetMcFamilies", () => Results.Ok(new GetMcFamiliesResponse
+            {
+                McFamilies = db.McFamilies.Select(f => new McFamily { FldMcfId = f.Id, FldMcfName = f.Name }).ToList()
+            }));
             app.MapPost("McFamily/GetMachineTypesByMcFamily", (GetMachineTypesByMcFamilyRequest r) => db.Family(r.McFamilyId) == null
                 ? Results.NotFound()
-                : Results.Ok(new { McTypes = db.McTypes.Where(t => t.McFamilyId == r.McFamilyId) }));
+                : Results.Ok(new GetMachineTypesByMcFamilyResponse { McTypes = db.McTypes.Where(t => t.McFamilyId == r.McFamilyId).ToList() }));
             app.MapPost("McFamily/GetKeyTypesByMcFamily", (GetKeyTypesByMcFamilyRequest r) => db.Family(r.McFamilyId) == null
                 ? Results.NotFound()
-                : Results.Ok(new { KeyTypes = db.KeyTypes.Where(t => t.McFamilyId == r.McFamilyId) }));
+                : Results.Ok(new GetKeyTypesByMcFamilyResponse { KeyTypes = db.KeyTypes.Where(t => t.McFamilyId == r.McFamilyId).Select(db.ToKeyType).ToList() }));
             app.MapPost("McFamily/GetOptionsByMcFamily", (GetOptionsByMcFamilyRequest r) => db.Family(r.McFamilyId) == null
                 ? Results.NotFound()
-                : Results.Ok(new { Options = db.Options.Where(o => o.McFamilyId == r.McFamilyId && (r.IncludeNonVisible || o.Visible)).OrderBy(o => o.Nr) }));
+                : Results.Ok(new GetOptionsByMcFamilyResponse
+                {
+                    Options = db.Options.Where(o => o.McFamilyId == r.McFamilyId && (r.IncludeNonVisible || o.Visible)).OrderBy(o => o.Nr).Select(Store.ToOption).ToList()
+                }));
             app.MapPost("Option/UpdateOption", (UpdateOptionRequest r) =>
             {
                 var option = db.Options.Find(o => o.Nr == r.Nr && o.McFamilyId == r.McFamilyId);
@@ -442,9 +450,9 @@ namespace OpmServer
             {
                 if (db.Family(r.McFamily) == null) return Results.NotFound();
                 if (string.IsNullOrWhiteSpace(r.Name)) return Results.BadRequest();
-                var mcType = new McTypeRecord { Id = NextId(db.McTypes.Select(t => t.Id)), Name = r.Name, McFamilyId = r.McFamily };
+                var mcType = new McType { Id = NextId(db.McTypes.Select(t => t.Id)), Name = r.Name, McFamilyId = r.McFamily };
                 db.McTypes.Add(mcType);
-                return Results.Ok(new { mcType.Id });
+                return Results.Ok(new AddMcTypeResponse { Id = mcType.Id });
             });
             app.MapPost("McType/Update", (UpdateMcTypeRequest r) =>
             {

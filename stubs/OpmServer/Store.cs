@@ -4,8 +4,6 @@ using OpmDataObjects.SharedObjects;
 
 namespace OpmServer;
 
-public class UserGroupRecord { public int Id { get; set; } public string Name { get; set; } public List<int> Forms { get; set; } = new(); }
-
 public class UserRecord
 {
     public int Id { get; set; }
@@ -19,7 +17,6 @@ public class UserRecord
 }
 
 public class McFamilyRecord { public int Id { get; set; } public string Name { get; set; } }
-public class McTypeRecord { public int Id { get; set; } public string Name { get; set; } public int McFamilyId { get; set; } }
 
 public class KeyTypeRecord
 {
@@ -72,32 +69,31 @@ public class KeyRecord
     public int? GroupLevel { get; set; }
     /// <summary>User code of slot 1 as the key last reported it.</summary>
     public int? HeaderCode { get; set; }
+    /// <summary>The context text the key last reported.</summary>
+    public string RemoteContext { get; set; }
     public DateTime? ExpireDate { get; set; }
     public int? ExpireCounter { get; set; }
     public List<int> Options { get; set; } = new();
 }
 
-public class LogCategoryRecord { public int Id { get; set; } public string Name { get; set; } }
-public class LogRecord { public DateTime Time { get; set; } public int Category { get; set; } public int? UserId { get; set; } public string Text { get; set; } }
-
 public class Store
 {
     public string ApiKey { get; set; }
-    public List<UserGroupRecord> Groups { get; set; } = new();
+    public List<UserGroup> Groups { get; set; } = new();
     public List<UserRecord> Users { get; set; } = new();
     public List<McFamilyRecord> McFamilies { get; set; } = new();
-    public List<McTypeRecord> McTypes { get; set; } = new();
+    public List<McType> McTypes { get; set; } = new();
     public List<KeyTypeRecord> KeyTypes { get; set; } = new();
     public List<OptionRecord> Options { get; set; } = new();
     public List<OptionSetRecord> OptionSets { get; set; } = new();
     public List<KeyRecord> Keys { get; set; } = new();
-    public List<LogCategoryRecord> LogCategories { get; set; } = new();
-    public List<LogRecord> Logs { get; set; } = new();
+    public List<LogCategory> LogCategories { get; set; } = new();
+    public List<LogEntry> Logs { get; set; } = new();
 
     public UserRecord User(int? id) => Users.Find(u => u.Id == id);
-    public UserGroupRecord Group(int id) => Groups.Find(g => g.Id == id);
+    public UserGroup Group(int id) => Groups.Find(g => g.Id == id);
     public McFamilyRecord Family(int? id) => McFamilies.Find(f => f.Id == id);
-    public McTypeRecord McType(int id) => McTypes.Find(t => t.Id == id);
+    public McType McType(int id) => McTypes.Find(t => t.Id == id);
     public KeyTypeRecord KeyType(int? id) => KeyTypes.Find(t => t.Id == id);
     public OptionSetRecord OptionSet(string id) => OptionSets.Find(s => s.Id == id);
     public KeyRecord Key(string serial) => Keys.Find(k => k.Serial == serial);
@@ -112,25 +108,26 @@ public class Store
     public IEnumerable<OptionRecord> OptionsOf(IEnumerable<int> ids)
         => Options.Where(o => ids.Contains(o.Id)).OrderBy(o => o.Nr);
 
-    public OptionSet ToOptionSet(OptionSetRecord set)
+    public OptionSet ToOptionSet(OptionSetRecord set) => new OptionSet
     {
-        var keyType = KeyType(set.KeyTypeId);
-        return new OptionSet
-        {
-            FldOpsId = set.Id,
-            FldWbxId = set.WibuKey,
-            FldUsrName = User(set.UserId)?.Name,
-            FldOpsExpireDate = set.ExpireDate,
-            FldOpsExpireCounter = set.ExpireCounter,
-            KeyType = keyType == null ? null : new KeyType
-            {
-                FldKetId = keyType.Id,
-                FldKetName = keyType.Name,
-                FldKetHasExpDate = keyType.HasExpDate,
-                FldKetHasExpCounter = keyType.HasExpCounter,
-                FldKetHasPredefinedOptions = keyType.HasPredefinedOptions,
-                McFamily = new McFamily { FldMcfName = Family(keyType.McFamilyId)?.Name }
-            }
-        };
-    }
+        FldOpsId = set.Id,
+        FldWbxId = set.WibuKey,
+        FldUsrName = User(set.UserId)?.Name,
+        FldOpsExpireDate = set.ExpireDate,
+        FldOpsExpireCounter = set.ExpireCounter,
+        KeyType = KeyType(set.KeyTypeId) is { } keyType ? ToKeyType(keyType) : null
+    };
+
+    public KeyType ToKeyType(KeyTypeRecord keyType) => new KeyType
+    {
+        FldKetId = keyType.Id,
+        FldKetName = keyType.Name,
+        FldKetHasExpDate = keyType.HasExpDate,
+        FldKetHasExpCounter = keyType.HasExpCounter,
+        FldKetHasPredefinedOptions = keyType.HasPredefinedOptions,
+        McFamily = new McFamily { FldMcfId = keyType.McFamilyId, FldMcfName = Family(keyType.McFamilyId)?.Name }
+    };
+
+    public static Option ToOption(OptionRecord option)
+        => new Option { Id = option.Id, Nr = option.Nr, Name = option.Name, Visible = option.Visible, Default = option.Default };
 }

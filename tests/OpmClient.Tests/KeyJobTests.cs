@@ -38,7 +38,9 @@ public class KeyJobTests : OpmTest
         Connect("9-0000009 1=893:A00000");
         Assert.Null(RestConnectorFunctions.GetOptionSet("S1").ResponseObject.OptionSet.FldWbxId);
         Assert.Null(WibuKeyHandler.Load(1));
+        Assert.Null(RestConnectorFunctions.GetKeyContext(WibuKeyHandler.GetActiveKey1()).ResponseObject.RemoteContext);
         Read(WibuKeyHandler.GetActiveKey1());
+        Assert.Equal("9-0000009 1=893:A00000", RestConnectorFunctions.GetKeyContext(WibuKeyHandler.GetActiveKey1()).ResponseObject.RemoteContext);
         Assert.Null(RestConnectorFunctions.GetKeyData(WibuKeyHandler.GetActiveKey1()).ResponseObject.KeyData);
 
         Assert.Equal("", RestConnectorFunctions.GetAddOptionSetToKey("9-0000009", "S1", "123456").ResponseObject);

@@ -362,7 +362,7 @@ public static class RestConnectorFunctions
     public static RequestConnectorFunctionResponse<GetKeyContextResponse> GetKeyContext(WibuKeyConnected wibuKey)
     {
         var request = new GetKeyContextRequest(wibuKey?.SerialText ?? "");
-        return ProcessPostRequest<GetKeyContextResponse>("WibuBox/GetKeyType", request);
+        return ProcessPostRequest<GetKeyContextResponse>("WibuBox/GetKeyContext", request);
     }
     #endregion
 
