@@ -246,9 +246,8 @@ namespace OpmClient
         //reset menu buttons
         private void ResetMenuButtons()
         {
-            // The functions heading stays visible after reset; only the items and logout are
-            // collapsed.
-            LblFunctions.Visibility = Visibility.Visible;
+            // The functions heading, the items and logout are collapsed; a login shows them again.
+            LblFunctions.Visibility = Visibility.Collapsed;
             BtnAddOptionSetToKey.Visibility = Visibility.Collapsed;
             BtnDisplayKeyContent.Visibility = Visibility.Collapsed;
             BtnMoveOptions.Visibility = Visibility.Collapsed;
