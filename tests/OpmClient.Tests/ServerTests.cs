@@ -89,6 +89,7 @@ public class ServerTests : OpmTest
         var refused = RestConnectorFunctions.GetMcFamilies();
         Assert.False(refused.Success);
         Assert.NotEmpty(refused.ErrorMessage);
+        Assert.False(RestConnectorFunctions.DeleteKey("9-0000002").Success);
 
         StopServer();
         var unanswered = RestConnectorFunctions.GetKeyData(new WibuKeyConnected { SerialText = "9-0000002" });

@@ -124,10 +124,20 @@ namespace LorviVia.gui
             localReport.SetParameters(pl);
 
             // Render the report
-            var pdfReportBytes = localReport.Render(format: "PDF");
-            // GetTempFileName creates an empty file; appending ".pdf" writes a second file beside
-            // it so the shell picks the PDF viewer by extension.
-            string path = Path.GetTempFileName() + ".pdf";
+            byte[] pdfReportBytes;
+            try
+            {
+                pdfReportBytes = localReport.Render(format: "PDF");
+            }
+            catch (Exception)
+            {
+                MessageBox.Show("Could not create the report.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                Mouse.OverrideCursor = null;
+                return;
+            }
+            // A new name in the temp folder ending in ".pdf", so the shell picks the PDF viewer by
+            // extension; the file stays for the viewer.
+            string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".pdf");
             File.WriteAllBytes(path, pdfReportBytes);
             try
             {
@@ -172,7 +182,7 @@ namespace LorviVia.gui
             string errorMessage = WibuKeyHandler.Load(1);
             if (WibuKeyHandler.TryGetActiveKey1(out var key) && errorMessage == null)
             {
-                var keyInfo = RestConnectorFunctions.EvaluateKeyContent(key.ContextData).ResponseObject?.WibuKeyInfo;
+                var keyInfo = RestConnectorFunctions.EvaluateKeyContent(key.ContextData).ResponseObject?.WibuKeyInfo ?? new WibuKeyInfo { Error = Lang.errorLoadingKeyApi };
                 if (keyInfo.Error == null)
                 {
                     var resp = RestConnectorFunctions.GetCompareKey(key, keyInfo);
@@ -234,19 +244,24 @@ namespace LorviVia.gui
             string errorMessage = WibuKeyHandler.LoadAndCompareSerial(1);
             if (WibuKeyHandler.TryGetActiveKey1(out var activeKey) && errorMessage == null)
             {
-                var keyInfo = RestConnectorFunctions.EvaluateKeyContent(activeKey.ContextData).ResponseObject?.WibuKeyInfo;
+                var keyInfo = RestConnectorFunctions.EvaluateKeyContent(activeKey.ContextData).ResponseObject?.WibuKeyInfo ?? new WibuKeyInfo { Error = Lang.errorLoadingKeyApi };
                 if (keyInfo.Error == null)
                 {
                     RestConnectorFunctions.GetCompareKey(activeKey, keyInfo);
                     if (delete)
                     {
                         // For a delete the server record is removed first; the update then
-                        // calculated writes that emptied state to the key.
-                        RestConnectorFunctions.DeleteKey(activeKey.SerialText);
+                        // calculated writes that emptied state to the key. A delete the server
+                        // does not confirm with an empty reply leaves the key as it is.
+                        var deleteResponse = RestConnectorFunctions.DeleteKey(activeKey.SerialText);
+                        if (!deleteResponse.Success || !string.IsNullOrWhiteSpace(deleteResponse.ResponseObject))
+                        {
+                            errorMessage = deleteResponse.Success ? deleteResponse.ResponseObject : deleteResponse.ErrorMessage;
+                        }
                     }
                     var reburnResponse = RestConnectorFunctions.CalculateKeyUpdate(activeKey.SerialText);
-                    var wibuKeyReburnObject = reburnResponse.ResponseObject?.WibuKeyReburnObject;
-                    if (string.IsNullOrWhiteSpace(wibuKeyReburnObject.Error))
+                    var wibuKeyReburnObject = reburnResponse.ResponseObject?.WibuKeyReburnObject ?? new WibuKeyReburnObject { Error = Lang.errorLoadingKeyApi };
+                    if (errorMessage == null && string.IsNullOrWhiteSpace(wibuKeyReburnObject.Error))
                     {
                         wibuKeyReburnObject.ConvertRemoteUpdatesFromBase64();
                         // The three updates are applied in order and each one runs only if the
@@ -266,7 +281,7 @@ namespace LorviVia.gui
                     }
                     else
                     {
-                        errorMessage = wibuKeyReburnObject.Error;
+                        errorMessage ??= wibuKeyReburnObject.Error;
                     }
                 }
                 else

@@ -76,8 +76,8 @@ public static class RestConnectorFunctions
         try
         {
             // T is inferred as string from the raw body, so this response can never hold a parsed
-            // object.
-            return CreateSuccessResponse(RestConnector.PostRequest(function, requestObject));
+            // object. No body (a status other than 200 or no answer at all) is an error.
+            return CreateSuccessResponse(RestConnector.PostRequest(function, requestObject) ?? throw new Exception("No answer to " + function));
         }
         catch (Exception e)
         {
@@ -91,7 +91,7 @@ public static class RestConnectorFunctions
     {
         try
         {
-            return CreateSuccessResponse(RestConnector.GetRequest(function));
+            return CreateSuccessResponse(RestConnector.GetRequest(function) ?? throw new Exception("No answer to " + function));
         }
         catch (Exception e)
         {
