@@ -139,15 +139,15 @@ public partial class AddOptionSetToKey : UserControl
             var optionSet = optionSetInfoPanel.GetOptionSet();
             if (optionSet == null)
             {
-                BtnDisplay.IsEnabled = true;
-                BtnRead.IsEnabled = false;
+                Application.Current.Dispatcher.Invoke((Func<bool>)(() => BtnDisplay.IsEnabled = true));
+                Application.Current.Dispatcher.Invoke((Func<bool>)(() => BtnRead.IsEnabled = false));
                 pnlMessage.SetWarning(Lang.noValidNumber);
                 pnlMessage.SetInfo(Lang.enterValidOptionSetNumber);
             }
             else if (optionSet.FldWbxId != null)
             {
-                BtnDisplay.IsEnabled = true;
-                BtnRead.IsEnabled = false;
+                Application.Current.Dispatcher.Invoke((Func<bool>)(() => BtnDisplay.IsEnabled = true));
+                Application.Current.Dispatcher.Invoke((Func<bool>)(() => BtnRead.IsEnabled = false));
                 pnlMessage.SetWarning(Lang.optionSetHasBeenUsed);
                 pnlMessage.SetInfo(Lang.enterValidOptionSetNumber);
             }
@@ -169,7 +169,7 @@ public partial class AddOptionSetToKey : UserControl
 
                     else if (sMCSerial.Length > 13)
                     {
-                        pnlMessage.SetError(Lang.noMachineSerialNumberCantBeLonger + " " + sMCSerial + " " + Lang.chars);
+                        pnlMessage.SetError(Lang.noMachineSerialNumberCantBeLonger + " 13 " + Lang.chars);
 
                     }
                     else if (long.TryParse(sMCSerial , out long number) == false)
@@ -209,11 +209,13 @@ public partial class AddOptionSetToKey : UserControl
         if (response.Success && String.IsNullOrWhiteSpace(response.ResponseObject))
         {
             // The burn runs before the re-read, so the panel then shows the key contents after the
-            // update.
-            BurnOrReburnKey(false, true);
-            ReadKey();
-            pnlMessage.SetWarning(Lang.optionSetAddedSuccessfully);
-            pnlMessage.SetInfo(Lang.saveToRemoveKey);
+            // update; a failed burn keeps its error messages and is not reported as added.
+            if (BurnOrReburnKey(false, true))
+            {
+                ReadKey();
+                pnlMessage.SetWarning(Lang.optionSetAddedSuccessfully);
+                pnlMessage.SetInfo(Lang.saveToRemoveKey);
+            }
         }
         else
         {
@@ -301,10 +303,10 @@ public partial class AddOptionSetToKey : UserControl
                             if (optionsByKey.ResponseObject?.Options is { Count: > 0 })
                             {
                                 var txt = "";
-                                // The already-on-key warning is built only for key types without
-                                // predefined options; otherwise txt stays empty and no warning is
-                                // shown.
-                                if (selectedOptionSet.KeyType.FldKetHasPredefinedOptions == false)
+                                // The already-on-key warning is built only for a known key type
+                                // without predefined options; otherwise txt stays empty and no
+                                // warning is shown.
+                                if (selectedOptionSet?.KeyType?.FldKetHasPredefinedOptions == false)
                                 {
                                     // Each option of the selected set is compared by Id against
                                     // every option on the key, so one name is listed once for each
@@ -357,9 +359,10 @@ public partial class AddOptionSetToKey : UserControl
 
     /// <summary>
     /// The reburn flag picks the wording of the messages; afterAddOptionSet skips the key
-    /// comparison that the add request made unnecessary.
+    /// comparison that the add request made unnecessary. Returns true when the key is still
+    /// connected and every step succeeded.
     /// </summary>
-    private void BurnOrReburnKey(bool reburn, bool afterAddOptionSet)
+    private bool BurnOrReburnKey(bool reburn, bool afterAddOptionSet)
     {
        
         if (reburn)
@@ -380,7 +383,7 @@ public partial class AddOptionSetToKey : UserControl
         {
             if (response == null)
             {
-                WibuKeyInfo wibuKeyInfo = RestConnectorFunctions.EvaluateKeyContent(activeKey.ContextData).ResponseObject.WibuKeyInfo;
+                WibuKeyInfo wibuKeyInfo = RestConnectorFunctions.EvaluateKeyContent(activeKey.ContextData).ResponseObject?.WibuKeyInfo ?? new WibuKeyInfo { Error = Lang.errorLoadingKeyApi };
                 if (wibuKeyInfo.Error == null)
                 {
                     // After a fresh add the key is not compared again; only a plain reburn
@@ -388,7 +391,7 @@ public partial class AddOptionSetToKey : UserControl
                     if (!afterAddOptionSet)
                         RestConnectorFunctions.GetCompareKey(activeKey, wibuKeyInfo);
 
-                    WibuKeyReburnObject wibuKeyReburnObject = RestConnectorFunctions.CalculateKeyUpdate(activeKey.SerialText).ResponseObject.WibuKeyReburnObject;
+                    WibuKeyReburnObject wibuKeyReburnObject = RestConnectorFunctions.CalculateKeyUpdate(activeKey.SerialText).ResponseObject?.WibuKeyReburnObject ?? new WibuKeyReburnObject { Error = Lang.errorLoadingKeyApi };
                     if (String.IsNullOrWhiteSpace(wibuKeyReburnObject.Error))
                     {
                         wibuKeyReburnObject.ConvertRemoteUpdatesFromBase64();
@@ -462,6 +465,7 @@ public partial class AddOptionSetToKey : UserControl
             Application.Current.Dispatcher.Invoke((Func<bool>)(() => BtnAdd.IsEnabled = true));
             Application.Current.Dispatcher.Invoke((Func<bool>)(() => BtnReburn.IsEnabled = true));
         }
+        return WibuKeyHandler.HasActiveKey1() && response == null;
     }
 
     /// <summary>

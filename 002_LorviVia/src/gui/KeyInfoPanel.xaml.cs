@@ -166,15 +166,15 @@ namespace LorviVia.gui
         public string GetMcSerialNo()
         {           
             // For keys with expiry date or counter the serial row stays hidden, so the value is
-            // taken from KeyTypeName instead of the text box, with null turned into "".
+            // taken from the key data instead of the text box, with null turned into "".
             if(keyData != null && (keyData.HasExpDate == true || keyData.HasExpCounter == true))
             {
-                if(keyData.KeyTypeName == null)
+                if(keyData.McSerialNo == null)
                 {
                     return "";
                 }
 
-                return keyData.KeyTypeName;
+                return keyData.McSerialNo;
             }
 
             return TxtMcSerialNo.Text;

@@ -138,11 +138,19 @@ namespace LorviVia.gui
                     pnlMessage.SetWarning(Lang.moveOptionsToKey1);
                     pnlMessage.SetInfo(Lang.doNotRemoveKey);
                     // This is the mirror of MoveTo2_Click, so key 2 is the source and key 1 is the
-                    // target. Afterwards both keys are burned from the server's new state and read
-                    // again.
-                    RestConnectorFunctions.GetMoveOptions(WibuKeyHandler.GetActiveKey2().SerialText, WibuKeyHandler.GetActiveKey1().SerialText, 0, optionIds);
-                    BurnOrReburnKeys(false);
-                    ReadKeys();
+                    // target. Only when the server reports success are both keys burned from its
+                    // new state and read again.
+                    var moveOptionsFunctionResponse = RestConnectorFunctions.GetMoveOptions(WibuKeyHandler.GetActiveKey2().SerialText, WibuKeyHandler.GetActiveKey1().SerialText, 0, optionIds);
+                    moveOptionsFunctionResponse.SuccessAction = (response) =>
+                    {
+                        if (response.Success)
+                        {
+                            BurnOrReburnKeys(false);
+                            ReadKeys();
+                        }
+                    };
+                    moveOptionsFunctionResponse.ErrorAction = c => pnlMessage.SetError(moveOptionsFunctionResponse.ErrorMessage);
+                    moveOptionsFunctionResponse.Process();
                 }
                 else
                 {
@@ -172,7 +180,7 @@ namespace LorviVia.gui
             // 1. Key
             if (WibuKeyHandler.TryGetActiveKey1(out WibuKeyConnected activeKey1) && error == null)
             {
-                WibuKeyInfo wibuKeyInfo = RestConnectorFunctions.EvaluateKeyContent(activeKey1.ContextData).ResponseObject?.WibuKeyInfo;
+                WibuKeyInfo wibuKeyInfo = RestConnectorFunctions.EvaluateKeyContent(activeKey1.ContextData).ResponseObject?.WibuKeyInfo ?? new WibuKeyInfo { Error = Lang.errorLoadingKeyApi };
                 if (wibuKeyInfo.Error == null)
                 {
                     RequestConnectorFunctionResponse<CompareKeyResponse> compareKeyResponseFunctionResponse = RestConnectorFunctions.GetCompareKey(activeKey1, wibuKeyInfo);
@@ -204,7 +212,7 @@ namespace LorviVia.gui
             // 2. Key
             if (WibuKeyHandler.TryGetActiveKey2(out WibuKeyConnected activeKey2) && error == null)
             {
-                WibuKeyInfo wibuKeyInfo = RestConnectorFunctions.EvaluateKeyContent(activeKey2.ContextData).ResponseObject?.WibuKeyInfo;
+                WibuKeyInfo wibuKeyInfo = RestConnectorFunctions.EvaluateKeyContent(activeKey2.ContextData).ResponseObject?.WibuKeyInfo ?? new WibuKeyInfo { Error = Lang.errorLoadingKeyApi };
                 if (wibuKeyInfo.Error == null)
                 {
                     RequestConnectorFunctionResponse<CompareKeyResponse> compareKeyResponseFunctionResponse = RestConnectorFunctions.GetCompareKey(activeKey2, wibuKeyInfo);
@@ -310,10 +318,10 @@ namespace LorviVia.gui
             if (wibuKey != null && error == null)
             {
                 // Prerequisites for burning or reburning key.
-                WibuKeyInfo wibuKeyInfo = RestConnectorFunctions.EvaluateKeyContent(wibuKey.ContextData).ResponseObject?.WibuKeyInfo;
+                WibuKeyInfo wibuKeyInfo = RestConnectorFunctions.EvaluateKeyContent(wibuKey.ContextData).ResponseObject?.WibuKeyInfo ?? new WibuKeyInfo { Error = Lang.errorLoadingKeyApi };
                 if (wibuKeyInfo.Error == null)
                 {
-                    WibuKeyReburnObject wibuKeyReburnObject = RestConnectorFunctions.CalculateKeyUpdate(wibuKey.SerialText).ResponseObject?.WibuKeyReburnObject;
+                    WibuKeyReburnObject wibuKeyReburnObject = RestConnectorFunctions.CalculateKeyUpdate(wibuKey.SerialText).ResponseObject?.WibuKeyReburnObject ?? new WibuKeyReburnObject { Error = Lang.errorLoadingKeyApi };
                     // An empty or null Error means the update set is usable.
                     if (string.IsNullOrEmpty(wibuKeyReburnObject.Error))
                     {

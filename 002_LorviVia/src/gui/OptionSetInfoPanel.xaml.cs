@@ -149,6 +149,7 @@ public partial class OptionSetInfoPanel : UserControl
         // Clearing the key text matters: otherwise a later LoadData with a non-blank key would
         // refetch it.
         this.optionSet = null;
+        this.options = new List<OpmDataObjects.SharedObjects.OptionBasic>();
         this.TxtOptionSetKey.Text = "";
         this.ResetOptionSetDataFromPanel();
     }

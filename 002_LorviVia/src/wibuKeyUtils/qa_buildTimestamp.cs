@@ -435,8 +435,8 @@ namespace LorviVia.wibuKeyUtils
 
                 wkConn.UsedRemoteProgramming.AttachToWibuBox(1);    // Attachen an die erste Box
 
-                // Any failing step returns immediately, so the later steps (modify, detach,
-                // destroy) are not run.
+                // Any failing step returns immediately, so the later steps are not run; only a
+                // failed modify still detaches and destroys the attached box.
                 if (wkConn.LastErrorCode > 0)
                 {
                     return "Error attach: " + wkConn.LastErrorText;
@@ -446,7 +446,10 @@ namespace LorviVia.wibuKeyUtils
 
                 if (wkConn.LastErrorCode > 0)
                 {
-                    return "Error modify: " + wkConn.LastErrorText + "\nWarning: This key is already deleted.";
+                    string modifyError = "Error modify: " + wkConn.LastErrorText + "\nWarning: This key is already deleted.";
+                    wkConn.UsedRemoteProgramming.Detach();
+                    wkConn.UsedRemoteProgramming.Destroy();
+                    return modifyError;
                 }
 
                 wkConn.UsedRemoteProgramming.Detach();              // Detatchen der Box
